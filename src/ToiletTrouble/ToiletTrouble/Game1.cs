@@ -120,7 +120,7 @@ namespace ToiletTrouble
             }
 
             //Draw Toilet
-            spriteBatch.Draw(toilet, new Vector2(toiletX, -toiletHeight + GROUND_HEIGHT), null, Color.Brown * 0.5f, MathHelper.ToRadians(-32 + (float)toiletRotateTimer)*0.5f, new Vector2(128, 128), 0.5f, SpriteEffects.None, 0);
+            spriteBatch.Draw(toilet, new Vector2(toiletX, -toiletHeight + GROUND_HEIGHT), null, Color.Brown * 0.5f, MathHelper.ToRadians(-32 + toiletRotateTimer)*0.5f, new Vector2(128, 128), 0.5f, SpriteEffects.None, 0);
 
             if (Keyboard.GetState().IsKeyDown(Keys.Space))
             {
@@ -156,7 +156,7 @@ namespace ToiletTrouble
                 }
             }
 
-            spriteBatch.Draw(toilet, new Vector2(toiletX, -toiletHeight + GROUND_HEIGHT), null, Color.White, MathHelper.ToRadians(-32 + (float)toiletRotateTimer) * 0.5f, new Vector2(128, 128), 0.5f, SpriteEffects.None, 0);
+            spriteBatch.Draw(toilet, new Vector2(toiletX, -toiletHeight + GROUND_HEIGHT), null, Color.White, MathHelper.ToRadians(-32 + toiletRotateTimer) * 0.5f, new Vector2(128, 128), 0.5f, SpriteEffects.None, 0);
 
             bool fireFrame = toiletRotateTimer % 2 == 1;
 
